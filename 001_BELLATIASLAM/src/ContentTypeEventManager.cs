@@ -4,21 +4,15 @@ using System.Xml.XPath;
 using System.Web;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Workflow;
-using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.Security;
 
-using BELLATIA.SLAM;
-using BELLATIA.SLAM.Data;
-using BELLATIA.SLAM.Workflow;
-using BELLATIA.SLAM.Services;
-using BELLATIA.SLAM.SharePoint;
-using BELLATIA.SLAM.SharePoint.Security;
-using BELLATIA.SLAM.Configuration;
+using Slam;
+using Slam.Data;
+using Slam.SharePoint;
+using Slam.Configuration;
 using System.Collections;
 using System.Diagnostics;
 
-namespace BELLATIA.SLAM
+namespace Slam
 {
     /// <summary>
     /// The item event receiver class that handles the configured event types

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
 
 namespace Slam
 {

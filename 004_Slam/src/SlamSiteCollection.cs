@@ -1,11 +1,7 @@
 using Slam.Logging;
 using System.Security.Principal;
 using System.Security.Cryptography;
-using Microsoft.SharePoint;
 using Slam.Configuration;
-using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Navigation;
 
 namespace Slam
 {

@@ -37,7 +37,7 @@ namespace Slam.StructureMap
             if (!configured)
             {
                 // Registry is the primary container for all components
-                SlamRegistry registry = new SlamRegistry();
+                SLAMRegistry registry = new SLAMRegistry();
                 // The container is built once up front so the configuration manager can be
                 // resolved before the custom profiles are loaded.
                 ObjectFactory.Initialize(container =>

@@ -2,6 +2,7 @@ using Slam.Activation;
 using Slam.Configuration;
 using Slam.Data;
 using Slam.Logging;
+using StructureMap;
 using StructureMap.Configuration.DSL;
 using IActivator = Slam.Activation.IActivator;
 using Activator = Slam.Activation.Activator;
@@ -44,7 +45,7 @@ namespace Slam.StructureMap
             // These registrations use the container's default lifecycle rather than being
             // singletons.
             For<IDataServices>().Use<SqlDataServices>();
-            For<ILogger>().Use<SqlLogger>();
+            For<ILog>().Use<DefaultLog>();
             For<IDataSynchronizer>().Use<DataSynchronizer>();
             For<IDataSynchronizeTypeProcessor>().Use<SqlDataSynchronizeTypeProcessor>();
             For<IActivator>().Use<Activator>();

@@ -1,11 +1,10 @@
-namespace BELLATIA.SLAM.FieldTypes
+namespace Slam.FieldTypes
 {
     using System;
     using System.Reflection;
     using System.Xml;
 
     using Microsoft.SharePoint;
-    using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.WebControls;
 
     /// <summary>

@@ -1,4 +1,4 @@
-namespace BELLATIA.SLAM.FieldTypes
+namespace Slam.FieldTypes
 {
     using System;
     using System.Reflection;
@@ -6,10 +6,9 @@ namespace BELLATIA.SLAM.FieldTypes
     using System.Web.UI.WebControls;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.WebControls;
-    using BELLATIA.SLAM;
-    using BELLATIA.SLAM.Services;
-    using BELLATIA.SLAM.SharePoint;
-    using BELLATIA.SLAM.Configuration;
+    using Slam;
+    using Slam.SharePoint;
+    using Slam.Configuration;
 
     /// <summary>
     /// Field control for the SLAM ID column. It shows a literal when the value is generated or

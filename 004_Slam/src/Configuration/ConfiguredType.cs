@@ -1,7 +1,6 @@
-using Microsoft.SharePoint;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Web.Configuration;
-using Microsoft.SharePoint.WebControls;
 
 namespace Slam.Configuration
 {
@@ -54,6 +53,22 @@ namespace Slam.Configuration
         {
             get { return typeIdDef; }
             set { typeIdDef = value; }
+        }
+
+        private bool synchronousUpdates;
+        /// <summary>
+        /// When true, the SLAM ID field control saves and synchronizes New and Edit forms itself.
+        /// </summary>
+        public bool SynchronousUpdates
+        {
+            get { return synchronousUpdates; }
+            set { synchronousUpdates = value; }
+        }
+
+        private List<Field> fields = new List<Field>();
+        public List<Field> Fields
+        {
+            get { return fields; }
         }
     }
 }

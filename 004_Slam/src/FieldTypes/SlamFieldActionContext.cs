@@ -12,7 +12,7 @@ namespace Slam.FieldTypes
         private SPContext _spContext;
 
         public SPField Field { get; set; }
-        public SlamFieldControl FieldControl { get; set; }
+        public SlamIdFieldControl FieldControl { get; set; }
         public string FormUrl { get; set; }
         public int ListItemId { get; set; }
         public string SlamId { get; set; }
