@@ -31,8 +31,9 @@ namespace Slam.Example
 
         /// <summary>
         /// Creates the list with a SLAM ID field and registers SLAM's item event receivers on it.
+        /// Tests create their lists with it too.
         /// </summary>
-        private static void CreateList(SPWeb web, string title, bool generateValue)
+        public static SPList CreateList(SPWeb web, string title, bool generateValue)
         {
             SPList list = web.Lists[web.Lists.Add(title, title, SPListTemplateType.GenericList)];
             SlamIdField field = new SlamIdField(list.Fields, "SlamIdField", "SlamId");
@@ -45,6 +46,7 @@ namespace Slam.Example
             {
                 list.EventReceivers.Add(type, typeof(ContentTypeEventManager).Assembly.FullName, typeof(ContentTypeEventManager).FullName);
             }
+            return list;
         }
     }
 }

@@ -35,9 +35,7 @@ namespace Slam
                         // fail type initialization.
                         Type[] types = assembly.GetTypes();
 
-                        // The interface itself is assignable to itself, so the first match may be
-                        // the interface type rather than an implementation.
-                        Type type = types.Where(t => iTypeContainerType.IsAssignableFrom(t)).FirstOrDefault();
+                        Type type = types.Where(t => !t.IsInterface && iTypeContainerType.IsAssignableFrom(t)).FirstOrDefault();
 
                         if (type != null)
                         {
@@ -49,7 +47,7 @@ namespace Slam
                     {
                         Type[] types = assembly.GetTypes();
 
-                        Type type = types.Where(t => iTypeContainerBuilderType.IsAssignableFrom(t)).FirstOrDefault();
+                        Type type = types.Where(t => !t.IsInterface && iTypeContainerBuilderType.IsAssignableFrom(t)).FirstOrDefault();
 
                         if (type != null)
                         {
