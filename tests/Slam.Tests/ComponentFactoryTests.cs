@@ -56,16 +56,7 @@ namespace Slam.Tests
         [Fact]
         public void TypeContainerFindsTheBuilderWhenSlamIsLoadedFirst()
         {
-            AppDomain domain = AppDomain.CreateDomain("host", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                Host host = (Host)domain.CreateInstanceAndUnwrap(typeof(Host).Assembly.FullName, typeof(Host).FullName);
-                Assert.Equal(typeof(GuardedItems).FullName, host.Resolve());
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.Equal(typeof(GuardedItems).FullName, Env.InNewDomain<Host>().Resolve());
         }
 
         /// <summary>

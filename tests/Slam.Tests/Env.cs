@@ -63,6 +63,15 @@ namespace Slam.Tests
             return journal.Split(new[] { Environment.NewLine + "GO" + Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         }
 
+        /// <summary>
+        /// A T in a new AppDomain set up as this one, so that what it changes there (the order in
+        /// which assemblies load, System.Web's hold on the configuration) stays there.
+        /// </summary>
+        public static T InNewDomain<T>() where T : MarshalByRefObject
+        {
+            return (T)AppDomain.CreateDomain(typeof(T).Name, null, AppDomain.CurrentDomain.SetupInformation).CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
+        }
+
         public static string[] SlamEvents()
         {
             return EventLog.SourceExists("SLAM") ? new EventLog("Application").Entries.Cast<EventLogEntry>().Where(e => e.Source == "SLAM").Select(e => e.Message).ToArray() : new string[0];
