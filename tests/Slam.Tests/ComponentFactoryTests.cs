@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.SharePoint;
 using Slam.Configuration;
 using Slam.Data;
@@ -16,14 +17,13 @@ namespace Slam.Tests
             Env.TakeStatements();
         }
 
+        // The tests that set the component factory up again do so in a new AppDomain: under Mono,
+        // once ASP.NET has served a request in the process, this domain's app settings read empty.
         [Fact]
         public void OneConfigurationManagerReadsTheFileTheNewerAppSettingNames()
         {
-            ComponentFactory factory = new ComponentFactory();
-            IConfigurationManager manager = factory.GetInstance<IConfigurationManager>();
-            Assert.Same(manager, factory.GetInstance<IConfigurationManager>());
             // The older setting names a file that does not exist.
-            Assert.Contains(manager.GetSection<XmlTypeProfileSection>("TypeProfiles").GetCustomTypeProfiles(), p => p.Name == "Guard");
+            Assert.True(Env.InNewDomain<Host>().OneManagerReadsTheConfiguredProfiles());
         }
 
         [Fact]
@@ -36,21 +36,23 @@ namespace Slam.Tests
         }
 
         [Fact]
-        public void UnloadableTypeProfileThrowsUntilTheConfigurationIsMended()
+        public void ResetContainerReloadsTheProfilesAndAnUnloadableOneThrowsUntilMended()
         {
+            Host host = Env.InNewDomain<Host>();
+            Assert.Null(host.FactoryError(false));
             string good = File.ReadAllText(Env.ConfigPath);
             File.WriteAllText(Env.ConfigPath, good.Replace("Slam.Tests.GuardProfile, Slam.Tests", "No.Such.Profile, Nowhere"));
             try
             {
-                Exception ex = Assert.Throws<Exception>(() => new ComponentFactory().ResetContainer());
-                Assert.StartsWith("Unable to load assembly for Type Profile: Guard, No.Such.Profile, Nowhere", ex.Message);
-                Assert.Throws<Exception>(() => new ComponentFactory());
+                Assert.StartsWith("Unable to load assembly for Type Profile: Guard, No.Such.Profile, Nowhere", host.FactoryError(true));
+                Assert.NotNull(host.FactoryError(false));
             }
             finally
             {
                 File.WriteAllText(Env.ConfigPath, good);
             }
-            Assert.IsType<GuardedItems>(new ComponentFactory().GetInstance<IListItemExtensions>("http://localhost", "/", "", "Guarded"));
+            Assert.Null(host.FactoryError(false));
+            Assert.True(host.OneManagerReadsTheConfiguredProfiles());
         }
 
         [Fact]
@@ -59,16 +61,46 @@ namespace Slam.Tests
             Assert.Equal(typeof(GuardedItems).FullName, Env.InNewDomain<Host>().Resolve());
         }
 
-        /// <summary>
-        /// Loads the receivers' assembly before Slam.StructureMap, as SharePoint does.
-        /// </summary>
         public class Host : MarshalByRefObject
         {
+            /// <summary>
+            /// Loads the receivers' assembly before Slam.StructureMap, as SharePoint does.
+            /// </summary>
             public string Resolve()
             {
                 SPWeb web = Example.ExampleSite.Open();
                 System.Activator.CreateInstance(Type.GetType("Slam.StructureMap.ComponentFactory, Slam.StructureMap", true));
                 return new TypeContainer(web.Lists[web.Lists.Add("Guarded", "", SPListTemplateType.GenericList)]).Resolve<IListItemExtensions>().GetType().FullName;
+            }
+
+            public bool OneManagerReadsTheConfiguredProfiles()
+            {
+                ComponentFactory factory = new ComponentFactory();
+                IConfigurationManager manager = factory.GetInstance<IConfigurationManager>();
+                return manager == factory.GetInstance<IConfigurationManager>()
+                    && manager.GetSection<XmlTypeProfileSection>("TypeProfiles").GetCustomTypeProfiles().Any(p => p.Name == "Guard")
+                    && factory.GetInstance<IListItemExtensions>("http://localhost", "/", "", "Guarded") is GuardedItems;
+            }
+
+            /// <summary>
+            /// The message of the exception that a new component factory (and its ResetContainer)
+            /// throws, or null.
+            /// </summary>
+            public string FactoryError(bool reset)
+            {
+                try
+                {
+                    ComponentFactory factory = new ComponentFactory();
+                    if (reset)
+                    {
+                        factory.ResetContainer();
+                    }
+                    return null;
+                }
+                catch (Exception ex)
+                {
+                    return ex.Message;
+                }
             }
         }
     }
