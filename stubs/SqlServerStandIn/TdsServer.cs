@@ -18,27 +18,32 @@ namespace SqlServerStandIn
     /// </summary>
     public class TdsServer
     {
-        private readonly TcpListener _listener;
+        private TcpListener _listener;
+        private int _port;
         private readonly string _journalPath;
         private readonly object _journalLock = new object();
 
         /// <summary>
-        /// The port the listener is bound to (useful when 0 was asked for).
+        /// The port the listener is bound to (the one first given when 0 was asked for); a restart
+        /// keeps it.
         /// </summary>
         public int Port
         {
-            get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
+            get { return _port; }
         }
 
         public TdsServer(int port, string journalPath)
         {
             _journalPath = journalPath;
-            _listener = new TcpListener(IPAddress.Loopback, port);
+            _port = port;
         }
 
         public void Start()
         {
+            _listener = new TcpListener(IPAddress.Loopback, _port);
+            _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _listener.Start();
+            _port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
 

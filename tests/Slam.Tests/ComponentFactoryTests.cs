@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.SharePoint;
 using Slam.Configuration;
 using Slam.Data;
+using Slam.Exceptions;
 using Slam.SharePoint;
 using Slam.StructureMap;
 using Xunit;
@@ -24,6 +25,13 @@ namespace Slam.Tests
         {
             // The older setting names a file that does not exist.
             Assert.True(Env.InNewDomain<Host>().OneManagerReadsTheConfiguredProfiles());
+        }
+
+        [Fact]
+        public void WithoutASettingSlamConfigBesideTheProgramIsRead()
+        {
+            SlamException ex = Assert.Throws<SlamException>(() => new XmlConfigurationManager().GetSection<object>("TypeProfiles"));
+            Assert.Equal("SLAM configuration file not found: " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "slam.config"), ex.Message);
         }
 
         [Fact]

@@ -36,6 +36,7 @@ namespace Slam.Tests
     <Type Name=""Tasks"" SiteCollection=""http://elsewhere"" />
     <Type Name=""Orders""><Field Name=""Customer"" Required=""true"" /></Type>
     <Type Name=""Guarded"" TypeProfile=""Guard"" />
+    <Type Name=""Document"" ContentType=""true""><Field Name=""Title"" /></Type>
   </Types>
   <TypeProfiles><TypeProfile Name=""Guard"" AssemblyQualifiedTypeName=""Slam.Tests.GuardProfile, Slam.Tests"" /></TypeProfiles>
 </Configuration>");
@@ -46,7 +47,7 @@ namespace Slam.Tests
 
         public static string ConnectionString
         {
-            get { return "Data Source=127.0.0.1," + Server.Port + ";Initial Catalog=SLAM;User ID=slam;Password=slam;Pooling=false"; }
+            get { return "Data Source=127.0.0.1," + Server.Port + ";Initial Catalog=SLAM;User ID=slam;Password=slam;Pooling=false;Connect Timeout=2"; }
         }
 
         /// <summary>

@@ -57,6 +57,18 @@ namespace Slam.Tests
         }
 
         [Fact]
+        public void ContentTypeItemsWriteToTheirTypeTable()
+        {
+            SPList list = ExampleSite.CreateList(Env.Web, "Library", false);
+            list.ContentTypes.Add(new SPContentType("0x0101", list.ContentTypes, "Document"));
+            SPListItem item = list.Items.Add();
+            item["ContentTypeId"] = "0x0101";
+            item["Title"] = "Report";
+            item.Update();
+            Assert.StartsWith("INSERT INTO [SLAM].[Document] ([ListID], [ListItemID], [Title], [CreatedBy], [ModifiedBy])", Assert.Single(Env.TakeStatements()));
+        }
+
+        [Fact]
         public void MissingRequiredFieldIsLoggedAndTheItemSaved()
         {
             SPList list = ExampleSite.CreateList(Env.Web, "Orders", false);
