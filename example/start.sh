@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the host example: builds, lays out the web root (example/web), starts the SQL Server
 # stand-in on 127.0.0.1:14330 (journal: example/slam.journal) and serves the site with Apache and
-# mod_mono on http://127.0.0.1:8080/ until Ctrl-C.
+# mod_mono on http://127.0.0.1:8080/ until Ctrl-C. The receivers' event log goes to the folder it prints.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build Slam.sln -nologo -v q
@@ -34,6 +34,7 @@ AddType application/x-asp-net .aspx .ascx .config
 MonoServerPath slam /usr/bin/mod-mono-server4
 MonoApplications slam "/:$root"
 MonoUnixSocket slam $run/mod_mono
+MonoSetEnv slam MONO_EVENTLOG_TYPE=local:$run/eventlog
 <Location />
   MonoSetServerAlias slam
   SetHandler mono
@@ -41,4 +42,5 @@ MonoUnixSocket slam $run/mod_mono
 </Location>
 CONF
 echo "Open http://127.0.0.1:8080/Default.aspx?list=Products and http://127.0.0.1:8080/_layouts/SLAM/LogSettings.aspx"
+echo "SLAM's event log: $run/eventlog"
 apache2 -f "$run/httpd.conf" -DFOREGROUND
