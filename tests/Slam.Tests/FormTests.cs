@@ -52,9 +52,9 @@ namespace Slam.Tests
         private static string PostBack(string page, string query, string values)
         {
             string body = string.Join("&", new[] { "__VIEWSTATE", "__EVENTVALIDATION" }
-                .Select(name => Regex.Match(page, "id=\"" + name + "\" value=\"([^\"]*)\""))
-                .Where(m => m.Success)
-                .Select((m, i) => (i == 0 ? "__VIEWSTATE=" : "__EVENTVALIDATION=") + HttpUtility.UrlEncode(m.Groups[1].Value))) + "&" + values;
+                .Select(name => new { name, match = Regex.Match(page, "id=\"" + name + "\" value=\"([^\"]*)\"") })
+                .Where(field => field.match.Success)
+                .Select(field => field.name + "=" + HttpUtility.UrlEncode(field.match.Groups[1].Value))) + "&" + values;
             return Host.Value.Request("Default.aspx", query, body);
         }
 
