@@ -20,8 +20,9 @@ namespace Slam
     public class ContentTypeEventManager : SPItemEventReceiver
     {
         /// <summary>
-        /// The count of how many events are currently running
+        /// The count of how many events are currently running on this thread
         /// </summary>
+        [ThreadStatic]
         internal static int _runningReceivers = 0;
         /// <summary>
         /// The object that is used to lock the create event
@@ -59,26 +60,28 @@ namespace Slam
                 {
                     #region Update the currently "adding" item
                     base.ItemAdding(properties);
-                    var site = properties.OpenWeb();
-                    SPSecurity.RunWithElevatedPrivileges(() =>
+                    using (var site = properties.OpenWeb())
                     {
-                        using (SPSite elevatedSite = new SPSite(site.Site.ID))
+                        SPSecurity.RunWithElevatedPrivileges(() =>
                         {
-                            using (SPWeb elevatedWeb = elevatedSite.AllWebs[site.ID])
+                            using (SPSite elevatedSite = new SPSite(site.Site.ID))
                             {
-                                SPList list = elevatedWeb.Lists[properties.ListId];
-                                // The real item does not exist yet during ItemAdding. A temporary
-                                // item built from AfterProperties carries the pending values to
-                                // SlamUpdate and is never saved.
-                                SPListItem curitem = list.Items.Add();
-                                foreach (System.Collections.DictionaryEntry entry in properties.AfterProperties)
+                                using (SPWeb elevatedWeb = elevatedSite.AllWebs[site.ID])
                                 {
-                                    curitem[entry.Key.ToString()] = entry.Value;
+                                    SPList list = elevatedWeb.Lists[properties.ListId];
+                                    // The real item does not exist yet during ItemAdding. A temporary
+                                    // item built from AfterProperties carries the pending values to
+                                    // SlamUpdate and is never saved.
+                                    SPListItem curitem = list.Items.Add();
+                                    foreach (System.Collections.DictionaryEntry entry in properties.AfterProperties)
+                                    {
+                                        curitem[entry.Key.ToString()] = entry.Value;
+                                    }
+                                    curitem.SlamUpdate(false, false, false, properties.UserLoginName, true);
                                 }
-                                curitem.SlamUpdate(false, false, false, properties.UserLoginName, true);
                             }
-                        }
-                    });
+                        });
+                    }
                     #endregion
                 }
                 catch (Exception ex)
@@ -143,9 +146,26 @@ namespace Slam
                     // raise ItemUpdated again. SystemUpdate(false) leaves the modified data and
                     // version untouched.
                     EventFiringEnabled = false;
-                    properties.ListItem.Properties.Remove("SLAMSynchronousUpdate");
-                    properties.ListItem.SystemUpdate(false);
-                    EventFiringEnabled = true;
+                    try
+                    {
+                        properties.ListItem.Properties.Remove("SLAMSynchronousUpdate");
+                        properties.ListItem.SystemUpdate(false);
+                    }
+                    catch (Exception ex)
+                    {
+                        SPSecurity.RunWithElevatedPrivileges(() =>
+                        {
+                            if (!EventLog.SourceExists("SLAM"))
+                            {
+                                EventLog.CreateEventSource("SLAM", "Application");
+                            }
+                            EventLog.WriteEntry("SLAM", ex.ToString(), EventLogEntryType.Error);
+                        });
+                    }
+                    finally
+                    {
+                        EventFiringEnabled = true;
+                    }
                 }
 
                 
@@ -231,9 +251,26 @@ namespace Slam
                 else
                 {
                     EventFiringEnabled = false;
-                    properties.ListItem.Properties.Remove("SLAMSynchronousUpdate");
-                    properties.ListItem.SystemUpdate(false);
-                    EventFiringEnabled = true;
+                    try
+                    {
+                        properties.ListItem.Properties.Remove("SLAMSynchronousUpdate");
+                        properties.ListItem.SystemUpdate(false);
+                    }
+                    catch (Exception ex)
+                    {
+                        SPSecurity.RunWithElevatedPrivileges(() =>
+                        {
+                            if (!EventLog.SourceExists("SLAM"))
+                            {
+                                EventLog.CreateEventSource("SLAM", "Application");
+                            }
+                            EventLog.WriteEntry("SLAM", ex.ToString(), EventLogEntryType.Error);
+                        });
+                    }
+                    finally
+                    {
+                        EventFiringEnabled = true;
+                    }
                 }
 
                 if (_runningReceivers == 1)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Microsoft.SharePoint;
 using Slam.Configuration;
 using Slam.Example;
@@ -106,6 +107,34 @@ namespace Slam.Tests
             Assert.Equal("Guarded items stay", ex.Message);
             Assert.Equal("Keep me", list.GetItemById(item.ID)["Title"]);
         }
+
+        [Fact]
+        public void AReceiverRunningOnAnotherThreadLeavesThisThreadsContextToBeReset()
+        {
+            SPListItem guarded = Add(ExampleSite.CreateList(Env.Web, "Guarded", false), "Held");
+            GuardedItems.Entered = new ManualResetEventSlim();
+            GuardedItems.Release = new ManualResetEventSlim();
+            Thread other = new Thread(() => guarded.Update());
+            other.Start();
+            try
+            {
+                Assert.True(GuardedItems.Entered.Wait(10000));
+                // Flagged as the field control flags an item it saved itself: ItemAdding's dry run
+                // rolls back, and ItemAdded only removes the flag, so only the reset commits again.
+                SPListItem item = Env.Web.Lists["Products"].Items.Add();
+                item["Title"] = "Concurrent";
+                item.Properties["SLAMSynchronousUpdate"] = true;
+                item.Update();
+                Assert.True(SlamItemContext.CommitActivity);
+            }
+            finally
+            {
+                SlamItemContext.ResetContext();
+                GuardedItems.Release.Set();
+                other.Join();
+                GuardedItems.Release = null;
+            }
+        }
     }
 
     /// <summary>
@@ -123,7 +152,19 @@ namespace Slam.Tests
     {
         public ConfiguredType GetSlamConfiguredType(SPListItem item) { return null; }
         public string GetUniqueId(SPListItem item, bool runElevated, bool allowUnsafeUpdates) { return null; }
-        public void SlamUpdate(SPListItem item, bool commitActivity, bool ignoreRequiredFields, bool validateOnly, string userName, bool isNew) { }
+        /// <summary>
+        /// Set by a test, hold an update of a guarded item until released.
+        /// </summary>
+        public static ManualResetEventSlim Entered, Release;
+
+        public void SlamUpdate(SPListItem item, bool commitActivity, bool ignoreRequiredFields, bool validateOnly, string userName, bool isNew)
+        {
+            if (Release != null)
+            {
+                Entered.Set();
+                Release.Wait();
+            }
+        }
 
         public bool SlamDelete(SPListItem item, bool commitActivity, bool ignoreRequiredFields, string userName)
         {
