@@ -19,13 +19,22 @@ namespace Slam.StructureMap
         /// </summary>
         private static Boolean configured;
 
+        /// <summary>
+        /// Held while the container is set up and while a profile is selected and resolved, so
+        /// that another thread's setup or profile does not come between.
+        /// </summary>
+        private static readonly object syncRoot = new object();
+
         #endregion
 
         #region Constructors
 
         public ComponentFactory()
         {
-            Initialize();
+            lock (syncRoot)
+            {
+                Initialize();
+            }
         }
 
         #endregion
@@ -125,22 +134,28 @@ if (config is XDocument)
 
         public T GetInstance<T>(string siteCollection, string site, string typeName)
         {
-            IConfigurationManager m = ObjectFactory.GetInstance<IConfigurationManager>();
-            var slamSection = m.GetSection<XmlTypeProfileSection>("TypeProfiles");
-            // The profile is container-wide and stays selected for later calls, including
-            // overloads that do not set one.
-            ObjectFactory.Profile = slamSection.GetTypeProfileName(siteCollection, site, "", typeName);
+            lock (syncRoot)
+            {
+                IConfigurationManager m = ObjectFactory.GetInstance<IConfigurationManager>();
+                var slamSection = m.GetSection<XmlTypeProfileSection>("TypeProfiles");
+                // The profile is container-wide and stays selected for later calls, including
+                // overloads that do not set one.
+                ObjectFactory.Profile = slamSection.GetTypeProfileName(siteCollection, site, "", typeName);
 
-            return ObjectFactory.GetInstance<T>();
+                return ObjectFactory.GetInstance<T>();
+            }
         }
 
         public T GetInstance<T>(string siteCollection, string site, string id, string typeName)
         {
-            IConfigurationManager m = ObjectFactory.GetInstance<IConfigurationManager>();
-            var slamSection = m.GetSection<XmlTypeProfileSection>("TypeProfiles");
-            ObjectFactory.Profile = slamSection.GetTypeProfileName(siteCollection, site, id, typeName);
+            lock (syncRoot)
+            {
+                IConfigurationManager m = ObjectFactory.GetInstance<IConfigurationManager>();
+                var slamSection = m.GetSection<XmlTypeProfileSection>("TypeProfiles");
+                ObjectFactory.Profile = slamSection.GetTypeProfileName(siteCollection, site, id, typeName);
 
-            return ObjectFactory.GetInstance<T>();
+                return ObjectFactory.GetInstance<T>();
+            }
         }
 
         /// <summary>
@@ -151,8 +166,11 @@ if (config is XDocument)
         public void ResetContainer()
         {
             // Clearing the shared flag forces a full rebuild instead of the early return.
-            configured = false;
-            Initialize();
+            lock (syncRoot)
+            {
+                configured = false;
+                Initialize();
+            }
         }
 
         #endregion
