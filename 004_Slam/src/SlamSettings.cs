@@ -8,8 +8,8 @@ namespace Slam
     public class SlamSettings
     {
         /// <summary>
-        /// Process-wide cache keyed by site collection URL; shared by all instances and threads
-        /// with no locking.
+        /// Process-wide cache keyed by site collection URL; shared by all instances and threads,
+        /// which lock it.
         /// </summary>
         private static Dictionary<string, Hashtable> _settings = new Dictionary<string, Hashtable>();
         private string _siteCollectionUrl;
@@ -18,9 +18,11 @@ namespace Slam
         {
             get
             {
-                // Throws KeyNotFoundException after ResetSettings clears the cache until a new
-                // instance reloads that URL.
-                return _settings[_siteCollectionUrl];
+                // After ResetSettings has cleared the cache, a new instance reloads this URL.
+                lock (_settings)
+                {
+                    return _settings.ContainsKey(_siteCollectionUrl) ? _settings[_siteCollectionUrl] : new SlamSettings(_siteCollectionUrl).Settings;
+                }
             }
         }
 
@@ -30,41 +32,48 @@ namespace Slam
 
             // Loads each URL only once; later instances reuse the cached table without rereading
             // properties.
-            if (!_settings.ContainsKey(siteCollectionUrl))
+            lock (_settings)
             {
-                // The empty table is added before loading, so a failed load leaves an empty entry
-                // that is never retried.
-                _settings.Add(siteCollectionUrl, new Hashtable());
-
-                // Runs elevated so root web properties can be read whatever the current user's
-                // rights.
-                SPSecurity.CodeToRunElevated secureCode = new SPSecurity.CodeToRunElevated(delegate()
+                if (!_settings.ContainsKey(siteCollectionUrl))
                 {
-                    using (SPSite site = new SPSite(siteCollectionUrl))
-                    using (SPWeb contextWeb = site.RootWeb)
+                    // The table is added once loaded, so a failed load is tried again by the next
+                    // instance.
+                    Hashtable settings = new Hashtable();
+
+                    // Runs elevated so root web properties can be read whatever the current user's
+                    // rights.
+                    SPSecurity.CodeToRunElevated secureCode = new SPSecurity.CodeToRunElevated(delegate()
                     {
-                        foreach (DictionaryEntry property in contextWeb.AllProperties)
+                        using (SPSite site = new SPSite(siteCollectionUrl))
+                        using (SPWeb contextWeb = site.RootWeb)
                         {
-                            // Only properties whose key starts with lowercase "slam" are cached;
-                            // the match is case-sensitive.
-                            if (property.Key.ToString().StartsWith("slam"))
+                            foreach (DictionaryEntry property in contextWeb.AllProperties)
                             {
-                                _settings[siteCollectionUrl].Add(property.Key, property.Value);
+                                // Only properties whose key starts with lowercase "slam" are cached;
+                                // the match is case-sensitive.
+                                if (property.Key.ToString().StartsWith("slam"))
+                                {
+                                    settings.Add(property.Key, property.Value);
+                                }
                             }
                         }
-                    }
-                });
+                    });
 
-                SPSecurity.RunWithElevatedPrivileges(secureCode);
+                    SPSecurity.RunWithElevatedPrivileges(secureCode);
+                    _settings.Add(siteCollectionUrl, settings);
+                }
             }
         }
 
         /// <summary>
-        /// Drops every cached URL so the next SlamSettings construction reloads from the root web.
+        /// Drops every cached URL so the next construction or Settings read reloads from the root web.
         /// </summary>
         public static void ResetSettings()
         {
-            _settings.Clear();
+            lock (_settings)
+            {
+                _settings.Clear();
+            }
         }
     }
 }

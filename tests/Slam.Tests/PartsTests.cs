@@ -40,11 +40,12 @@ namespace Slam.Tests
             properties["slamFirst"] = "1";
             properties["SlamCase"] = "2";
             properties["other"] = "3";
-            Assert.Equal(new[] { "slamFirst" }, Keys(new SlamSiteCollection("http://settings").Settings.Settings));
+            SlamSiteCollection kept = new SlamSiteCollection("http://settings");
+            Assert.Equal(new[] { "slamFirst" }, Keys(kept.Settings.Settings));
             properties["slamLater"] = "4";
             Assert.Equal(new[] { "slamFirst" }, Keys(new SlamSiteCollection("http://settings").Settings.Settings));
             SlamSettings.ResetSettings();
-            Assert.Equal(new[] { "slamFirst", "slamLater" }, Keys(new SlamSettings("http://settings").Settings));
+            Assert.Equal(new[] { "slamFirst", "slamLater" }, Keys(kept.Settings.Settings));
         }
 
         private static string[] Keys(Hashtable settings)
