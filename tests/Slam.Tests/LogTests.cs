@@ -18,9 +18,9 @@ namespace Slam.Tests
             SPContext.Current = SPContext.GetContext(null, 0, Env.Web.Lists["Products"].ID, Env.Web);
         }
 
-        private static DefaultLog Log(string connectionString, MessageSeverity threshold)
+        private static DefaultLog Log(string connectionString, MessageSeverity threshold, SPSite site = null)
         {
-            return new DefaultLog(null, new DefaultLogSettings(connectionString, "admin@example.com", threshold));
+            return new DefaultLog(site, new DefaultLogSettings(connectionString, "admin@example.com", threshold));
         }
 
         [Fact]
@@ -57,11 +57,14 @@ namespace Slam.Tests
             closed.Start();
             int port = ((IPEndPoint)closed.LocalEndpoint).Port;
             closed.Stop();
-            Log("Data Source=127.0.0.1," + port + ";User ID=slam;Password=slam;Connect Timeout=2", MessageSeverity.Information).WriteEvent(EventType.Create, "Products", "lost");
+            // As in a receiver or timer job: no current context, the site handed in.
+            SPContext.Current = null;
+            Log("Data Source=127.0.0.1," + port + ";User ID=slam;Password=slam;Connect Timeout=2", MessageSeverity.Information, Env.Web.Site).WriteEvent(EventType.Create, "Products", "lost");
             Assert.StartsWith("Logging error: INSERT INTO [SLAM].[EventLog] VALUES (", Assert.Single(SPUtility.Outbox).Body);
             Assert.Equal("admin@example.com", SPUtility.Outbox[0].To.Single().Address);
 
             SPUtility.Outbox.Clear();
+            SPContext.Current = SPContext.GetContext(null, 0, Env.Web.Lists["Products"].ID, Env.Web);
             Log(Env.ConnectionString, MessageSeverity.Error).WriteException(new InvalidOperationException("boom"));
             Assert.Contains("'Error', 'System.InvalidOperationException: boom'", Assert.Single(Env.TakeStatements()));
             Assert.Contains("System.InvalidOperationException: boom", Assert.Single(SPUtility.Outbox).Body);

@@ -1,6 +1,7 @@
 using System;
 using System.Data.Common;
 using System.Data.Linq;
+using System.Globalization;
 using Slam.Configuration;
 using Slam.Data;
 using Microsoft.SharePoint;
@@ -9,13 +10,16 @@ namespace Slam.Logging
 {
     public class DefaultLog : ILog
     {
+        private SPSite _site;
         private DefaultLogSettings _settings;
 
         /// <summary>
-        /// The site argument is not kept; only the settings are used.
+        /// The site, where one is given, is the one whose root web mails failures; else the
+        /// current context's.
         /// </summary>
         public DefaultLog(SPSite site, DefaultLogSettings settings)
         {
+            _site = site;
             _settings = settings;
         }
 
@@ -39,7 +43,7 @@ namespace Slam.Logging
             {
                 // Single quotes are doubled so the values fit inside SQL string literals; the date
                 // is formatted for style 101, e.g. 03/07/2024 14:05:09.
-                string logValue = string.Format("convert(datetime, '{0}', 101), '{1}', '{2}', '{3}'", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss"), eventType.ToString(), typeName.Replace("'", "''"), message.Replace("'", "''"));
+                string logValue = string.Format("convert(datetime, '{0}', 101), '{1}', '{2}', '{3}'", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), eventType.ToString(), typeName.Replace("'", "''"), message.Replace("'", "''"));
 
                 try
                 {
@@ -48,8 +52,8 @@ namespace Slam.Logging
                 catch (Exception ex)
                 {
                     // A failed insert is mailed with the full SQL text instead of thrown, so
-                    // callers never see logging errors; needs SPContext.Current.
-                    ExceptionEmailer.Send(SPContext.Current.Site.RootWeb, _settings.ErrorEmailToAddress, new Exception("Logging error: " + string.Format(Queries.InsertLogItem, Constants.Data.DataSchema, Constants.Data.EventLogTableName, logValue) + Environment.NewLine + ex.ToString()));
+                    // callers never see logging errors.
+                    ExceptionEmailer.Send((_site ?? SPContext.Current.Site).RootWeb, _settings.ErrorEmailToAddress, new Exception("Logging error: " + string.Format(Queries.InsertLogItem, Constants.Data.DataSchema, Constants.Data.EventLogTableName, logValue) + Environment.NewLine + ex.ToString()));
                 }
             }
         }
@@ -62,7 +66,7 @@ namespace Slam.Logging
         {
             WriteMessage(MessageSeverity.Error, ex.ToString());
             
-            ExceptionEmailer.Send(SPContext.Current.Site.RootWeb, _settings.ErrorEmailToAddress, ex);
+            ExceptionEmailer.Send((_site ?? SPContext.Current.Site).RootWeb, _settings.ErrorEmailToAddress, ex);
         }
 
         public void WriteMessage(MessageSeverity severity, string message)
@@ -73,7 +77,7 @@ namespace Slam.Logging
                 {
                     // Milliseconds are included here, unlike event rows, so messages keep
                     // sub-second order.
-                    string logValue = string.Format("convert(datetime, '{0}', 101), '{1}', '{2}'", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff"), severity.ToString(), message.Replace("'", "''"));
+                    string logValue = string.Format("convert(datetime, '{0}', 101), '{1}', '{2}'", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture), severity.ToString(), message.Replace("'", "''"));
 
                     try
                     {
@@ -81,7 +85,7 @@ namespace Slam.Logging
                     }
                     catch (Exception ex)
                     {
-                        ExceptionEmailer.Send(SPContext.Current.Site.RootWeb, _settings.ErrorEmailToAddress, new Exception("Logging error: " + string.Format(Queries.InsertLogItem, Constants.Data.DataSchema, Constants.Data.MessageLogTableName, logValue) + Environment.NewLine + ex.ToString()));
+                        ExceptionEmailer.Send((_site ?? SPContext.Current.Site).RootWeb, _settings.ErrorEmailToAddress, new Exception("Logging error: " + string.Format(Queries.InsertLogItem, Constants.Data.DataSchema, Constants.Data.MessageLogTableName, logValue) + Environment.NewLine + ex.ToString()));
                     }
                 }
             }
