@@ -53,6 +53,11 @@ namespace Slam.Tests
         [Fact]
         public void FailuresAndExceptionsAreMailed()
         {
+            Log(Env.ConnectionString, MessageSeverity.Error).WriteException(new InvalidOperationException("boom"));
+            Assert.Contains("'Error', 'System.InvalidOperationException: boom'", Assert.Single(Env.TakeStatements()));
+            Assert.Contains("System.InvalidOperationException: boom", Assert.Single(SPUtility.Outbox).Body);
+
+            SPUtility.Outbox.Clear();
             TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
             int port = ((IPEndPoint)closed.LocalEndpoint).Port;
@@ -62,12 +67,6 @@ namespace Slam.Tests
             Log("Data Source=127.0.0.1," + port + ";User ID=slam;Password=slam;Connect Timeout=2", MessageSeverity.Information, Env.Web.Site).WriteEvent(EventType.Create, "Products", "lost");
             Assert.StartsWith("Logging error: INSERT INTO [SLAM].[EventLog] VALUES (", Assert.Single(SPUtility.Outbox).Body);
             Assert.Equal("admin@example.com", SPUtility.Outbox[0].To.Single().Address);
-
-            SPUtility.Outbox.Clear();
-            SPContext.Current = SPContext.GetContext(null, 0, Env.Web.Lists["Products"].ID, Env.Web);
-            Log(Env.ConnectionString, MessageSeverity.Error).WriteException(new InvalidOperationException("boom"));
-            Assert.Contains("'Error', 'System.InvalidOperationException: boom'", Assert.Single(Env.TakeStatements()));
-            Assert.Contains("System.InvalidOperationException: boom", Assert.Single(SPUtility.Outbox).Body);
         }
     }
 }
