@@ -239,9 +239,9 @@ namespace Slam.FieldTypes
             {
                 // CreateAttribute takes a qualified name here, so a prefix in localName becomes
                 // the attribute's prefix.
-                XmlAttribute node2 = document.CreateAttribute(localName, namespaceUri);
-                node2.Value = value;
-                node.Attributes.SetNamedItem(node2);
+                XmlAttribute newAttribute = document.CreateAttribute(localName, namespaceUri);
+                newAttribute.Value = value;
+                node.Attributes.SetNamedItem(newAttribute);
             }
             return value;
         }

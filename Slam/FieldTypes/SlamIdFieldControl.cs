@@ -21,28 +21,28 @@ namespace Slam.FieldTypes
         protected TextBox txtSlamId;
         private static readonly object EventPreSaveItem = new object();
         private static readonly object EventPostSaveItem = new object();
-        private bool y;
+        private bool _generateValue;
         public bool GenerateValue
         {
             get
             {
-                return y;
+                return _generateValue;
             }
             set
             {
-                y = value;
+                _generateValue = value;
             }
         }
-        private bool z;
+        private bool _showInForms;
         public bool ShowInForms
         {
             get
             {
-                return z;
+                return _showInForms;
             } 
             set
             {
-                z = value;
+                _showInForms = value;
             }
         }
         /// <summary>
@@ -87,15 +87,13 @@ namespace Slam.FieldTypes
                     // still empty. Existing values are never replaced.
                     if (GenerateValue && (ControlMode == SPControlMode.New || ItemFieldValue == null))
                     {
-                        SPSecurity.CodeToRunElevated elevated = null;
                         object value = "";
                         // The ID is generated once, on the first request, and kept in ViewState.
                         // Postbacks then show and save the same ID instead of drawing a new one
                         // each time.
                         if (!Page.IsPostBack)
                         {
-                            if (elevated == null)
-                                elevated = () =>
+                            SPSecurity.CodeToRunElevated elevated = () =>
                                 {
                                     // The site and web are reopened inside the elevated block
                                     // because objects taken from the context keep the current
@@ -206,11 +204,7 @@ namespace Slam.FieldTypes
             else
             {
                 // Else do a simple traverse of the control tree with a shallow depth search
-                SlamIdFieldControl foundControl = FindSlamIdFieldControl(page.Form);
-                if (foundControl != null)
-                {
-                    control = foundControl;
-                }
+                control = FindSlamIdFieldControl(page.Form);
             }
             return control;
         }
@@ -220,24 +214,24 @@ namespace Slam.FieldTypes
         /// </summary>
         private static SlamIdFieldControl FindSlamIdFieldControl(Control control)
         {
-            SlamIdFieldControl control2 = null;
-            foreach (Control control3 in control.Controls)
+            SlamIdFieldControl found = null;
+            foreach (Control child in control.Controls)
             {
-                if (control3 is SlamIdFieldControl)
+                if (child is SlamIdFieldControl)
                 {
-                    control2 = control3 as SlamIdFieldControl;
+                    found = child as SlamIdFieldControl;
                     break;
                 }
-                if (control3.Controls.Count > 0)
+                if (child.Controls.Count > 0)
                 {
-                    control2 = FindSlamIdFieldControl(control3);
-                    if (control2 != null)
+                    found = FindSlamIdFieldControl(child);
+                    if (found != null)
                     {
                         break;
                     }
                 }
             }
-            return control2;
+            return found;
         }
 
 
