@@ -62,18 +62,18 @@ namespace Slam.StructureMap
                 defaultListTypes.CreateProfile(registry, "DefaultList");
 
                 // Now auto load type profiles
-                IConfigurationManager m = ObjectFactory.GetInstance<IConfigurationManager>();
-                m.RegisterSection("TypeProfiles",
+                IConfigurationManager configurationManager = ObjectFactory.GetInstance<IConfigurationManager>();
+                configurationManager.RegisterSection("TypeProfiles",
                                             config =>
                                             {
+                                                if (config is XDocument)
                                                 {
-if (config is XDocument)
-    return new XmlTypeProfileSection((XDocument)config);
-}
-                                            return null;
+                                                    return new XmlTypeProfileSection((XDocument)config);
+                                                }
+                                                return null;
                                             });
 
-                XmlTypeProfileSection profileSection = m.GetSection<XmlTypeProfileSection>("TypeProfiles");
+                XmlTypeProfileSection profileSection = configurationManager.GetSection<XmlTypeProfileSection>("TypeProfiles");
 
                 foreach (CustomTypeProfile customType in profileSection.GetCustomTypeProfiles())
                 {
@@ -104,17 +104,17 @@ if (config is XDocument)
 
 
                 // we have to reset the section
-                m = ObjectFactory.GetInstance<IConfigurationManager>();
+                configurationManager = ObjectFactory.GetInstance<IConfigurationManager>();
                 // Rebuilding the container can hand out a different configuration manager, so the
                 // section is registered again for the overloads below that read it.
-                m.RegisterSection("TypeProfiles",
+                configurationManager.RegisterSection("TypeProfiles",
                                             config =>
                                             {
+                                                if (config is XDocument)
                                                 {
-if (config is XDocument)
-    return new XmlTypeProfileSection((XDocument)config);
-}
-                                            return null;
+                                                    return new XmlTypeProfileSection((XDocument)config);
+                                                }
+                                                return null;
                                             });
 
                 configured = true;
@@ -136,8 +136,8 @@ if (config is XDocument)
         {
             lock (syncRoot)
             {
-                IConfigurationManager m = ObjectFactory.GetInstance<IConfigurationManager>();
-                var slamSection = m.GetSection<XmlTypeProfileSection>("TypeProfiles");
+                IConfigurationManager configurationManager = ObjectFactory.GetInstance<IConfigurationManager>();
+                var slamSection = configurationManager.GetSection<XmlTypeProfileSection>("TypeProfiles");
                 // The profile is container-wide and stays selected for later calls, including
                 // overloads that do not set one.
                 ObjectFactory.Profile = slamSection.GetTypeProfileName(siteCollection, site, "", typeName);
@@ -150,8 +150,8 @@ if (config is XDocument)
         {
             lock (syncRoot)
             {
-                IConfigurationManager m = ObjectFactory.GetInstance<IConfigurationManager>();
-                var slamSection = m.GetSection<XmlTypeProfileSection>("TypeProfiles");
+                IConfigurationManager configurationManager = ObjectFactory.GetInstance<IConfigurationManager>();
+                var slamSection = configurationManager.GetSection<XmlTypeProfileSection>("TypeProfiles");
                 ObjectFactory.Profile = slamSection.GetTypeProfileName(siteCollection, site, id, typeName);
 
                 return ObjectFactory.GetInstance<T>();
