@@ -1,5 +1,3 @@
-using System.ServiceModel.Dispatcher;
-
 namespace Slam.Data
 {
     ///<summary>
